@@ -5,6 +5,7 @@ using Xunit;
 
 namespace WinMdViewer
 {
+    [Collection("Windows")]
     public sealed class MainFormTests
     {
         [Fact]
