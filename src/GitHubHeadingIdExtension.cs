@@ -39,8 +39,9 @@ namespace WinMdViewer
             foreach (HeadingBlock heading in headings)
             {
                 // A heading with no inline content gets no id. It also does not count toward
-                // duplicate numbering.
-                if (heading.Inline == null)
+                // duplicate numbering. Markdig gives every heading an inline container, empty
+                // when the heading has no text.
+                if (heading.Inline == null || heading.Inline.FirstChild == null)
                 {
                     continue;
                 }
