@@ -55,8 +55,5 @@ int32_t DeliverDrop(void *hwnd, void *dataObject, int32_t x, int32_t y)
     POINTL pt = { x, y };
     uint32_t effect = DROPEFFECT_COPY;
     target->vtbl->DragEnter(target, dataObject, 0, pt, &effect);
-    /* A target that takes nothing is told the drag left, as OLE does. */
-    if (effect == 0)
-        return target->vtbl->DragLeave(target);
     return target->vtbl->Drop(target, dataObject, 0, pt, &effect);
 }
