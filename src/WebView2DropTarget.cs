@@ -23,8 +23,8 @@ namespace WinMdViewer
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
         private static extern uint DragQueryFile(IntPtr hDrop, uint iFile, StringBuilder lpszFile, uint cch);
 
-        [DllImport("shell32.dll")]
-        private static extern void DragFinish(IntPtr hDrop);
+        [DllImport("ole32.dll")]
+        private static extern void ReleaseStgMedium(ref STGMEDIUM pmedium);
 
         public WebView2DropTarget(Action<string> onFileDrop)
         {
@@ -100,9 +100,10 @@ namespace WinMdViewer
                 }
                 finally
                 {
-                    // This runs in the finally block, so the HDROP handle is passed to DragFinish
-                    // whether or not the query succeeds.
-                    DragFinish(medium.unionmember);
+                    // This runs in the finally block, so the medium is released whether or not the
+                    // query succeeds. ReleaseStgMedium frees the HDROP, or, when the source keeps it
+                    // and names a release owner, releases that owner instead.
+                    ReleaseStgMedium(ref medium);
                 }
             }
             catch

@@ -1,5 +1,5 @@
 // Stand-in for the data object that Windows hands a drop target when files are dropped: it
-// holds the paths as CF_HDROP, a DROPFILES block in global memory, which DragFinish frees.
+// holds the paths as CF_HDROP, a DROPFILES block in global memory, which ReleaseStgMedium frees.
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;

@@ -1,6 +1,7 @@
 /* Stand-in for Windows' ole32.dll: RegisterDragDrop keeps the drop target of a window, and
    DeliverDrop plays the part of OLE that hands files released over that window to its target,
-   calling the target's DragEnter, then Drop, through its COM vtable. */
+   calling the target's DragEnter, then Drop, through its COM vtable. ReleaseStgMedium releases
+   the medium that a data object handed out. */
 #include <stdint.h>
 #include <stdlib.h>
 
@@ -20,6 +21,21 @@ typedef struct {
     int32_t (*Drop)(DropTarget *self, void *dataObject, uint32_t keyState, POINTL pt, uint32_t *effect);
 } DropTargetVtbl;
 struct DropTarget { const DropTargetVtbl *vtbl; };
+
+typedef struct Unknown Unknown;
+typedef struct {
+    int32_t (*QueryInterface)(Unknown *self, const void *iid, void **object);
+    uint32_t (*AddRef)(Unknown *self);
+    uint32_t (*Release)(Unknown *self);
+} UnknownVtbl;
+struct Unknown { const UnknownVtbl *vtbl; };
+
+/* ComTypes.STGMEDIUM as Mono marshals it: the release owner comes first. */
+typedef struct {
+    Unknown *pUnkForRelease;
+    uint32_t tymed;
+    void *hGlobal;
+} STGMEDIUM;
 
 typedef struct Registration {
     void *hwnd;
@@ -56,4 +72,14 @@ int32_t DeliverDrop(void *hwnd, void *dataObject, int32_t x, int32_t y)
     uint32_t effect = DROPEFFECT_COPY;
     target->vtbl->DragEnter(target, dataObject, 0, pt, &effect);
     return target->vtbl->Drop(target, dataObject, 0, pt, &effect);
+}
+
+/* The global memory is freed, unless the source keeps it and names a release owner: then only
+   the owner is released. The block was allocated with malloc (Marshal.AllocHGlobal). */
+void ReleaseStgMedium(STGMEDIUM *medium)
+{
+    if (medium->pUnkForRelease != NULL)
+        medium->pUnkForRelease->vtbl->Release(medium->pUnkForRelease);
+    else
+        free(medium->hGlobal);
 }

@@ -1,8 +1,6 @@
-/* Stand-in for Windows' shell32.dll: DragQueryFileW and DragFinish on a DROPFILES block
-   (pFiles, pt, fNC, fWide; then each path in UTF-16 ending in a NUL, one more NUL after the
-   last), which the caller allocated with malloc. */
+/* Stand-in for Windows' shell32.dll: DragQueryFileW on a DROPFILES block (pFiles, pt, fNC,
+   fWide; then each path in UTF-16 ending in a NUL, one more NUL after the last). */
 #include <stdint.h>
-#include <stdlib.h>
 
 typedef struct {
     uint32_t pFiles;
@@ -34,9 +32,4 @@ uint32_t DragQueryFileW(void *hDrop, uint32_t iFile, uint16_t *lpszFile, uint32_
         path += length + 1;
     }
     return iFile == 0xFFFFFFFF ? index : 0;
-}
-
-void DragFinish(void *hDrop)
-{
-    free(hDrop);
 }

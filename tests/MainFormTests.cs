@@ -1,9 +1,12 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Text;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.WinForms;
 using Xunit;
@@ -70,6 +73,17 @@ namespace WinMdViewer
             int effect = 0;
             target.Drop(data, 0, new POINTL(), ref effect);
             Assert.False(opened);
+
+            // A source that keeps its file list and names a release owner: the file opens, the medium's
+            // reference to the owner is given back, and the block, which would lose its header if freed,
+            // still starts with pFiles 20.
+            var owning = new OwningDataObject(WriteTemp("Kept.md", "# Kept\n"));
+            target.Drop((ComDataObject)owning.GetTransparentProxy(), 0, new POINTL(), ref effect);
+            Assert.True(opened);
+            Assert.Equal(1, Marshal.AddRef(owning.Owner));
+            Assert.Equal(20, Marshal.ReadInt32(owning.Block));
+            Marshal.Release(owning.Owner);
+            Marshal.FreeHGlobal(owning.Block);
         }
 
         private static string WriteTemp(string name, string content)
@@ -96,6 +110,33 @@ namespace WinMdViewer
             public override IMessage Invoke(IMessage msg)
             {
                 return new ReturnMessage(new COMException("No CF_HDROP.", unchecked((int)0x80040064)), (IMethodCallMessage)msg);
+            }
+        }
+
+        // A data object that keeps one CF_HDROP block (DROPFILES: pFiles 20, pt, fNC, fWide 1; then the
+        // path) and hands it out with itself as the release owner, a reference to which the medium holds.
+        private sealed class OwningDataObject : RealProxy
+        {
+            public readonly IntPtr Block;
+            public IntPtr Owner;
+
+            public OwningDataObject(string path) : base(typeof(ComDataObject))
+            {
+                byte[] files = Encoding.Unicode.GetBytes(path + "\0\0");
+                var dropFiles = new byte[20 + files.Length];
+                dropFiles[0] = 20;
+                dropFiles[16] = 1;
+                files.CopyTo(dropFiles, 20);
+                Block = Marshal.AllocHGlobal(dropFiles.Length);
+                Marshal.Copy(dropFiles, 0, Block, dropFiles.Length);
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                Owner = Marshal.GetIUnknownForObject(this);
+                var medium = new STGMEDIUM { tymed = TYMED.TYMED_HGLOBAL, unionmember = Block, pUnkForRelease = this };
+                return new ReturnMessage(null, new object[] { call.Args[0], medium }, 2, null, call);
             }
         }
     }
