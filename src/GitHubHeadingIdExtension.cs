@@ -70,13 +70,12 @@ namespace WinMdViewer
             // For a base of "a" seen three times, the results are "a", then "a-1", then "a-2". The
             // counter for "a" goes 0, 1, 2.
             string slug = baseSlug;
-            string key = slug;
             while (occurrences.ContainsKey(slug))
             {
                 // The counter keeps rising past suffixes that are already taken. If "a-1" was used
                 // by a heading literally titled "a-1", the next "a" becomes "a-2".
-                occurrences[key]++;
-                slug = key + "-" + occurrences[key];
+                occurrences[baseSlug]++;
+                slug = baseSlug + "-" + occurrences[baseSlug];
             }
             // Every generated slug is recorded with counter 0. A later heading whose text
             // slugifies to exactly "a-1" becomes "a-1-1".
